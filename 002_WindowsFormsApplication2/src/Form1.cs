@@ -13,7 +13,6 @@ namespace WindowsFormsApplication2
             InitializeComponent();
 
             trackComponents = TrackManagerInit(numpieces);
-            while (true) { }
 
         }
 
@@ -36,7 +35,7 @@ namespace WindowsFormsApplication2
             string[] items;
             try
             {
-                FileStream fileStream = new FileStream(@"G:\RENMENIA\cs370\ccr project\Try Socket.Harder()\WindowsFormsApplication2\WindowsFormsApplication2\trackmanager.txt", FileMode.Open, FileAccess.Read);
+                FileStream fileStream = new FileStream("trackmanager.txt", FileMode.Open, FileAccess.Read);
                 StreamReader sReader = new StreamReader(fileStream);
                 // Exactly numpieces rows are read. A missing row makes ReadLine return null, and
                 // the Split then throws into the catch below.
