@@ -54,8 +54,9 @@ namespace Microsoft.DirectX.DirectInput {
         }
     }
 
-    public class Device {
+    public class Device : IDisposable {
         private readonly Guid instanceGuid;
+        private bool disposed;
 
         public Device(Guid instanceGuid) {
             this.instanceGuid = instanceGuid;
@@ -72,16 +73,25 @@ namespace Microsoft.DirectX.DirectInput {
 
         public void Acquire() { }
 
+        public void Dispose() {
+            disposed = true;
+        }
+
         /// <summary>
-        /// Reads the pad's line again, so a change to the file shows at the next poll.
+        /// Reads the pad's line again, so a change to the file shows at the next poll. A pad whose
+        /// line is gone is unplugged, and like a disposed device it fails the poll.
         /// </summary>
         public void Poll() {
+            if (disposed) throw new ObjectDisposedException("Device");
+            bool attached = false;
             foreach (DeviceInstance instance in Manager.GetDevices(DeviceClass.GameControl, EnumDevicesFlags.AttachedOnly)) {
                 if (instance.InstanceGuid == instanceGuid) {
                     DeviceInformation = instance;
                     CurrentJoystickState = new JoystickState(instance.Fields);
+                    attached = true;
                 }
             }
+            if (!attached) throw new InvalidOperationException("The pad is no longer attached.");
         }
     }
 
