@@ -64,6 +64,7 @@ namespace CCR {
 
                     int count = 0;
                     foreach (Microsoft.DirectX.DirectInput.DeviceInstance device in devices) {
+                        if (joystick != null) joystick.Dispose();
                         joystick = new Microsoft.DirectX.DirectInput.Device(device.InstanceGuid);
                         joystick.SetCooperativeLevel(this.Handle, Microsoft.DirectX.DirectInput.CooperativeLevelFlags.NonExclusive | Microsoft.DirectX.DirectInput.CooperativeLevelFlags.Background);
 
@@ -91,6 +92,7 @@ namespace CCR {
 
                     foreach (Microsoft.DirectX.DirectInput.DeviceInstance device in devices) {
                         if (Convert.ToString(deviceListBox.SelectedItem) == device.InstanceName) {
+                            if (joystick != null) joystick.Dispose();
                             joystick = new Microsoft.DirectX.DirectInput.Device(device.InstanceGuid);
                             joystick.SetCooperativeLevel(this.Handle, Microsoft.DirectX.DirectInput.CooperativeLevelFlags.NonExclusive | Microsoft.DirectX.DirectInput.CooperativeLevelFlags.Background);
 
@@ -129,7 +131,16 @@ namespace CCR {
             button3.Checked = false;
             button4.Checked = false;
 
-            joystick.Poll();
+            // A pad that is unplugged or has lost its input fails the poll; the polling stops
+            // until the pad is selected again.
+            try {
+                joystick.Poll();
+            }
+            catch (Exception ex) {
+                pollTimer.Stop();
+                System.Windows.Forms.MessageBox.Show(ex.ToString());
+                return;
+            }
 
             // Get joystick state
             Microsoft.DirectX.DirectInput.JoystickState state = joystick.CurrentJoystickState;
@@ -189,6 +200,9 @@ namespace CCR {
         protected override void Dispose(bool disposing) {
             if (disposing && (components != null)) {
                 components.Dispose();
+            }
+            if (disposing && (joystick != null)) {
+                joystick.Dispose();
             }
             base.Dispose(disposing);
         }

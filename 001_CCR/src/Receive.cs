@@ -96,9 +96,8 @@ namespace CCR
 
             // Both helper programs must start before the pipe connect, and the pipe must be
             // connected before initDCC, since every DCC call goes through its handle.
-            if (startUp()) 
+            if (startUp() && connectToPipe()) 
             {
-                connectToPipe();
                 initDCC();
             } else 
             {
@@ -652,6 +651,7 @@ namespace CCR
             }
             catch
             {
+                if (exe1 != null) exe1.Kill();
                 return false;
             }
         }
@@ -659,17 +659,19 @@ namespace CCR
         {
             Application.Exit();
         }
-        private void connectToPipe()
+        private bool connectToPipe()
         {
             try
             {
                 // Connect with no timeout blocks until the TOSUI pipe server is up; a failure is
-                // only reported, and later calls then use an unconnected handle.
+                // reported and ends the start-up, since every later call needs the connection.
                 peterpiper.Connect();
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Problem Connecting " + ex.ToString());
+                return false;
             }
         }
 
@@ -758,27 +760,37 @@ namespace CCR
 
         private void turnoutSwitchButton_Click(object sender, EventArgs e)
         {
-            dir = Convert.ToByte(turnOutDirButton.Checked);
-            TOS_SetTurnout(Convert.ToUInt32(turnOutAddBox.Text), dir,  peterpiper.SafePipeHandle.DangerousGetHandle());
+            try
+            {
+                dir = Convert.ToByte(turnOutDirButton.Checked);
+                TOS_SetTurnout(Convert.ToUInt32(turnOutAddBox.Text), dir,  peterpiper.SafePipeHandle.DangerousGetHandle());
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Failure to set turnout " + ex.ToString());
+            }
         }
 
         private void turnoutLeftButton_Click(object sender, EventArgs e)
         {
-            // SelectedIndex is -1 when nothing is selected, so this throws after the selected
-            // entry has been removed.
-            TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 0, peterpiper.SafePipeHandle.DangerousGetHandle());
+            // SelectedIndex is -1 when nothing is selected, as after the selected entry has been
+            // removed; then nothing is sent.
+            if (turnoutListBox.SelectedIndex >= 0)
+                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 0, peterpiper.SafePipeHandle.DangerousGetHandle());
         }
 
         private void turnoutRightButton_Click(object sender, EventArgs e)
         {
-            TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 1, peterpiper.SafePipeHandle.DangerousGetHandle());
+            if (turnoutListBox.SelectedIndex >= 0)
+                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 1, peterpiper.SafePipeHandle.DangerousGetHandle());
         }
 
         private void addTurnoutButton_Click(object sender, EventArgs e)
         {
-            // The text is added as typed, with no check for numbers or duplicates; a bad entry
-            // fails only when it is sent.
-            turnoutListBox.Items.Add(turnOutAddBox.Text);
+            // Only text that is a turnout address is added, as typed and with no check for
+            // duplicates, so Left, Right, Reset and the gamepad can send every entry.
+            if (uint.TryParse(turnOutAddBox.Text, out _))
+                turnoutListBox.Items.Add(turnOutAddBox.Text);
         }
 
         private void removeTurnoutButton_Click(object sender, EventArgs e)
@@ -791,8 +803,7 @@ namespace CCR
         {
             for (int i = 0; i < turnoutListBox.Items.Count; i++)
             {
-                // Every listed address is set to value 0, the same value the Left button sends; a
-                // non-numeric entry throws and stops the loop part way.
+                // Every listed address is set to value 0, the same value the Left button sends.
                 TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[i].ToString()), 0, peterpiper.SafePipeHandle.DangerousGetHandle());
                 // Commands are spaced 200 ms apart, and DoEvents keeps the window responsive
                 // during the wait; with six default entries the reset takes about 1.2 s.
@@ -818,10 +829,11 @@ namespace CCR
 
                 string ccfString = "";
                 char ccfKey = ' ';
-                // Loops until the first byte of the peer's source field is the character code 68;
-                // if GetMessageFromPeer keeps throwing or never returns such a message, the
-                // constructor never finishes and the form never shows.
-                while (ccfKey != 68)
+                // Loops until the first byte of the peer's source field is the character code 68.
+                // GetMessageFromPeer returns at once when nothing waits, so the tries are 10 ms
+                // apart and end after 5 s, or at the first call that throws.
+                int tries = 0;
+                while (ccfKey != 68 && tries++ < 500)
                 {
                     try
                     {
@@ -833,13 +845,14 @@ namespace CCR
                     catch
                     {
                         MessageBox.Show("Problem obtaining DCC port state");
+                        break;
                     }
-                
+                    Thread.Sleep(10);
                 }
                 // The reply code comes back through len, the second ref argument, not through the
-                // message length; 0x1312 marks a port error and 0x1311 a success, and any other
-                // value shows no message at all.
-                result = (len == 0x1312);//port error in DCC
+                // message length; 0x1312, or no reply at all, marks a port error and 0x1311 a
+                // success, and any other value shows no message at all.
+                result = (ccfKey != 68 || len == 0x1312);//port error in DCC
                 if (result == true)
                 {
                     MessageBox.Show(port + " was not able to be initialized correctly and interface will not function");
@@ -898,7 +911,7 @@ namespace CCR
                 num = GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());
                 ASCIIEncoding desMess = new ASCIIEncoding();
                 String stri = desMess.GetString(ccf);
-                ASCIIEncoding hexco = new ASCIIEncoding();
+                Encoding hexco = Encoding.GetEncoding(28591);
                 Char[] hex = hexco.GetChars(ccm);
                 MessageBox.Show(len.ToString());
                 MessageBox.Show(stri.ToString());
@@ -930,6 +943,9 @@ namespace CCR
             byte[] ccm = new byte[16];
             uint ccmL = 0;
             string status;
+            // A box turns blue when its values differ from those before this tick, so the second
+            // reply of a unit in the same tick does not undo the first one's mark.
+            string[] tickStartStatus = (string[])aiuStatusMessage.Clone();
             // Every unit is asked twice, so each tick queues eight requests; the read loop below
             // is sized to match.
             for (int i = 0; i < aiuAddresses.Length; i++)
@@ -959,7 +975,8 @@ namespace CCR
                     ASCIIEncoding desMess = new ASCIIEncoding();
                     String stri = desMess.GetString(ccf);
 
-                    ASCIIEncoding hexco = new ASCIIEncoding();
+                    // Latin-1 keeps every byte value, where ASCII turns those above 127 into 63.
+                    Encoding hexco = Encoding.GetEncoding(28591);
                     Char[] hex = hexco.GetChars(ccm);
                     for (int i = 0; i < aiuAddresses.Length; i++)
                     {
@@ -974,10 +991,10 @@ namespace CCR
                                 status = (int)hex[2] + " " + (int)hex[3] + " " + (int)hex[4] + " " + (int)hex[5];
                                 aiuText1.Text = status;
                                 // A box turns blue only on the tick where its four values differ
-                                // from the last stored ones and goes back to white on the next
-                                // unchanged reply, so a change stays visible for at most one 250
-                                // ms tick while the timer runs.
-                                if (status != aiuStatusMessage[i])
+                                // from those stored before it and goes back to white on the next
+                                // tick without a change, so a change stays visible for one 250 ms
+                                // tick while the timer runs.
+                                if (status != tickStartStatus[i])
                                 {//update the contents and color of the box to notify a change in state
                                     aiuStatusMessage[i] = status;
                                     aiuText1.BackColor = System.Drawing.Color.Blue;
@@ -989,7 +1006,7 @@ namespace CCR
                             {
                                 status = (int)hex[2] + " " + (int)hex[3] + " " + (int)hex[4] + " " + (int)hex[5];
                                 aiuText2.Text = status;
-                                if (status != aiuStatusMessage[i])
+                                if (status != tickStartStatus[i])
                                 {
                                     aiuStatusMessage[i] = status;
                                     aiuText2.BackColor = System.Drawing.Color.Blue;
@@ -1001,7 +1018,7 @@ namespace CCR
                             {
                                 status = (int)hex[2] + " " + (int)hex[3] + " " + (int)hex[4] + " " + (int)hex[5];
                                 aiuText3.Text = status;
-                                if (status != aiuStatusMessage[i])
+                                if (status != tickStartStatus[i])
                                 {
                                     aiuStatusMessage[i] = status;
                                     aiuText3.BackColor = System.Drawing.Color.Blue;
@@ -1013,7 +1030,7 @@ namespace CCR
                             {
                                 status = (int)hex[2] + " " + (int)hex[3] + " " + (int)hex[4] + " " + (int)hex[5];
                                 aiuText4.Text = status;
-                                if (status != aiuStatusMessage[i])
+                                if (status != tickStartStatus[i])
                                 {
                                     aiuStatusMessage[i] = status;
                                     aiuText4.BackColor = System.Drawing.Color.Blue;
