@@ -35,6 +35,11 @@ namespace Tests {
                 Assert.Equal("x: 32767 y: 20000 z: 32767", Ui.Get<ListBox>(joy, "statusBox").Items[0]);
                 Assert.Equal(-20000, Ui.Get<TrackBar>(joy, "yzStrengthBar").Value);
                 Assert.False(Ui.Get<RadioButton>(joy, "button4").Checked);
+
+                System.IO.File.Delete("joysticks.txt");
+                Ui.Wait(200);
+                Assert.Contains("no longer attached", Ui.Messages.Last());
+                Assert.False(Ui.Get<Timer>(joy, "pollTimer").Enabled);
             }
         }
 

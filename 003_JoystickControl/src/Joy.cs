@@ -40,6 +40,7 @@ namespace JoystickControl
                 {
                     components.Dispose();
                 }
+                if (joystick != null) joystick.Dispose();
             }
             base.Dispose( disposing );
       }
@@ -239,6 +240,7 @@ namespace JoystickControl
                               foreach(Microsoft.DirectX.DirectInput.DeviceInstance deviceInstance in gameControllerList)
                               {
                                     // Create he device.
+                                    if (joystick != null) joystick.Dispose();
                                     joystick = new Microsoft.DirectX.DirectInput.Device(deviceInstance.InstanceGuid);
 
                                     // Set the cooperative level to let DInput know how this device should
@@ -280,6 +282,7 @@ namespace JoystickControl
                                     if(deviceListBox.SelectedItem!=null && deviceListBox.SelectedItem.ToString()==deviceInstance.InstanceName)
                                     {
                                     // Create he device.
+                                          if (joystick != null) joystick.Dispose();
                                           joystick = new Microsoft.DirectX.DirectInput.Device(deviceInstance.InstanceGuid);
 
                                     // Set the cooperative level to let DInput know how this device should
@@ -322,8 +325,19 @@ namespace JoystickControl
                   button3.Checked=false;
                   button4.Checked=false;
 
-                  // Poll refreshes the device before its current state is read.
-                  joystick.Poll();
+                  // Poll refreshes the device before its current state is read. A pad that is
+                  // unplugged or has lost its input fails it; the polling stops until the pad is
+                  // selected again.
+                  try
+                  {
+                        joystick.Poll();
+                  }
+                  catch(Exception x)
+                  {
+                        pollTimer.Stop();
+                        MessageBox.Show(x.ToString());
+                        return;
+                  }
 
                   Microsoft.DirectX.DirectInput.JoystickState s = joystick.CurrentJoystickState;
                   statusBox.Items.Add("x: "+s.X+" y: "+s.Y+" z: "+s.Z);
