@@ -33,10 +33,11 @@ namespace WindowsFormsApplication2
             int j;
             string NextLine;
             string[] items;
+            StreamReader sReader = null;
             try
             {
                 FileStream fileStream = new FileStream("trackmanager.txt", FileMode.Open, FileAccess.Read);
-                StreamReader sReader = new StreamReader(fileStream);
+                sReader = new StreamReader(fileStream);
                 // Exactly numpieces rows are read. A missing row makes ReadLine return null, and
                 // the Split then throws into the catch below.
                 for (j = 0; j < numpieces; j++)
@@ -57,12 +58,14 @@ namespace WindowsFormsApplication2
                     trackComponents[j].cwendpt = items[8];
                     trackComponents[j].cntcwendpt = items[9];
                 }
-                // These closes are skipped when a row throws.
+                // A row that throws skips these closes; the catch closes the reader, and with it
+                // the file.
                 sReader.Close();
                 fileStream.Close();
             }
             catch
             {
+                if (sReader != null) sReader.Close();
                 MessageBox.Show("Initialization of track components failed");
                 this.Close();
             }
