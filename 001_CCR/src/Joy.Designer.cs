@@ -19,6 +19,10 @@ namespace CCR {
         private System.Windows.Forms.ListBox statusBox;
         // Timer that will poll our gamepad
         private System.Windows.Forms.Timer pollTimer;
+        // Timer that sets the queued turnouts one by one, 167 ms apart
+        private System.Windows.Forms.Timer turnoutTimer;
+        private System.Collections.Generic.Queue<uint> turnoutQueue = new System.Collections.Generic.Queue<uint>();
+        private byte turnoutDir;
         // Button that will select the device from the size of the device list
         private System.Windows.Forms.Button joystickSelectButton;
         private System.Windows.Forms.Label label1;
@@ -185,16 +189,24 @@ namespace CCR {
             newDir = -1;
             if (state.X < 32767) newDir = 0;
             else if (state.X > 32767) newDir = 1;
-            // If a difference move all the turnouts
+            // If a difference move all the turnouts, one by one on the turnout timer
             if (oldDir != newDir && newDir != -1) {
                 speedLabel.Text = oldDir.ToString();
+                turnoutQueue.Clear();
                 for (int j = 0; j < turnoutListbox.Items.Count; j++) {
-                    TOS_SetTurnout(Convert.ToUInt32(turnoutListbox.Items[j].ToString()), (byte)newDir, pipeHandle);
-                    System.Threading.Thread.Sleep(167);
+                    turnoutQueue.Enqueue(Convert.ToUInt32(turnoutListbox.Items[j].ToString()));
                 }
+                turnoutDir = (byte)newDir;
+                turnoutTimer.Stop();
+                turnoutTimer_Tick(sender, e);
                 oldDir = newDir;
             }
 
+        }
+
+        private void turnoutTimer_Tick(object sender, EventArgs e) {
+            if (turnoutQueue.Count > 0) TOS_SetTurnout(turnoutQueue.Dequeue(), turnoutDir, pipeHandle);
+            turnoutTimer.Enabled = turnoutQueue.Count > 0;
         }
 
         protected override void Dispose(bool disposing) {
@@ -219,6 +231,7 @@ namespace CCR {
             this.deviceListBox = new System.Windows.Forms.ListBox();
             this.statusBox = new System.Windows.Forms.ListBox();
             this.pollTimer = new System.Windows.Forms.Timer(this.components);
+            this.turnoutTimer = new System.Windows.Forms.Timer(this.components);
             this.joystickSelectButton = new System.Windows.Forms.Button();
             this.label1 = new System.Windows.Forms.Label();
             this.xStrengthBar = new System.Windows.Forms.TrackBar();
@@ -256,6 +269,11 @@ namespace CCR {
             // pollTimer
             // 
             this.pollTimer.Tick += new System.EventHandler(this.pollTimer_Tick);
+            // 
+            // turnoutTimer
+            // 
+            this.turnoutTimer.Interval = 167;
+            this.turnoutTimer.Tick += new System.EventHandler(this.turnoutTimer_Tick);
             // 
             // joystickSelectButton
             // 
