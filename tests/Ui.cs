@@ -60,14 +60,19 @@ namespace Tests {
         }
 
         /// <summary>
-        /// Lets the window's timers and events run for the given time.
+        /// Lets the window's timers and events run for the given time, and returns the longest
+        /// that the window took to answer in it.
         /// </summary>
-        public static void Wait(int milliseconds) {
+        public static long Wait(int milliseconds) {
             Stopwatch watch = Stopwatch.StartNew();
+            long longest = 0;
             while (watch.ElapsedMilliseconds < milliseconds) {
+                long before = watch.ElapsedMilliseconds;
                 Application.DoEvents();
+                longest = Math.Max(longest, watch.ElapsedMilliseconds - before);
                 System.Threading.Thread.Sleep(10);
             }
+            return longest;
         }
 
         /// <summary>

@@ -22,7 +22,6 @@ namespace CCR {
         // Timer that sets the queued turnouts one by one, 167 ms apart
         private System.Windows.Forms.Timer turnoutTimer;
         private System.Collections.Generic.Queue<uint> turnoutQueue = new System.Collections.Generic.Queue<uint>();
-        private byte turnoutDir;
         // Button that will select the device from the size of the device list
         private System.Windows.Forms.Button joystickSelectButton;
         private System.Windows.Forms.Label label1;
@@ -196,16 +195,15 @@ namespace CCR {
                 for (int j = 0; j < turnoutListbox.Items.Count; j++) {
                     turnoutQueue.Enqueue(Convert.ToUInt32(turnoutListbox.Items[j].ToString()));
                 }
-                turnoutDir = (byte)newDir;
+                oldDir = newDir;
                 turnoutTimer.Stop();
                 turnoutTimer_Tick(sender, e);
-                oldDir = newDir;
             }
 
         }
 
         private void turnoutTimer_Tick(object sender, EventArgs e) {
-            if (turnoutQueue.Count > 0) TOS_SetTurnout(turnoutQueue.Dequeue(), turnoutDir, pipeHandle);
+            if (turnoutQueue.Count > 0) TOS_SetTurnout(turnoutQueue.Dequeue(), (byte)oldDir, pipeHandle);
             turnoutTimer.Enabled = turnoutQueue.Count > 0;
         }
 
