@@ -815,11 +815,8 @@ namespace CCR
         private void initDCC()
         {
             string port = select;
-            bool result;
-            // The result is negated, so result == false here means TOS_InitDCC returned true and
-            // the reply must be read from the peer.
-            result = !TOS_InitDCC(port,  peterpiper.SafePipeHandle.DangerousGetHandle());
-            if (result == false)
+            // When TOS_InitDCC returns true, the reply must be read from the peer.
+            if (TOS_InitDCC(port,  peterpiper.SafePipeHandle.DangerousGetHandle()))
             {
                 byte[] ccf = new byte[255];
                 uint len = 0;
@@ -852,19 +849,14 @@ namespace CCR
                 // The reply code comes back through len, the second ref argument, not through the
                 // message length; 0x1312, or no reply at all, marks a port error and 0x1311 a
                 // success, and any other value shows no message at all.
-                result = (ccfKey != 68 || len == 0x1312);//port error in DCC
-                if (result == true)
+                if (ccfKey != 68 || len == 0x1312)//port error in DCC
                 {
                     MessageBox.Show(port + " was not able to be initialized correctly and interface will not function");
                     MessageBox.Show("Make sure you have the correct serial port number, or possibly change the port number (Device manager)");
                 }
-                else
+                else if (len == 0x1311)//port success in DCC
                 {
-                    result = (len == 0x1311);//port success in DCC
-                    if (result == true)
-                    {
-                        MessageBox.Show(port + " was properly initialized: " +  peterpiper.SafePipeHandle.DangerousGetHandle().ToString());
-                    }
+                    MessageBox.Show(port + " was properly initialized: " +  peterpiper.SafePipeHandle.DangerousGetHandle().ToString());
                 }
             }
             else MessageBox.Show(port + " could not be initialized (TOS_InitDCC failed)");
@@ -874,19 +866,14 @@ namespace CCR
             try
             {
                 // Starts a 250 ms poll when the box becomes checked and stops it when unchecked.
-                bool result = !timerCheck.Checked;
-                if (result == false)
+                if (timerCheck.Checked)
                 {
                     timer1.Interval = 250;
                     timer1.Start();
                 }
-                else
+                else if (!timerCheck.Checked)
                 {
-                    result = timerCheck.Checked;
-                    if (result == false)
-                    {
-                        timer1.Stop();
-                    }
+                    timer1.Stop();
                 }
             }
             catch (Exception ex)
