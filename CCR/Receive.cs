@@ -824,7 +824,6 @@ namespace CCR
                 byte[] ccm = new byte[16384];
                 uint ccmL = 0;
 
-                string ccfString = "";
                 char ccfKey = ' ';
                 // Loops until the first byte of the peer's source field is the character code 68.
                 // GetMessageFromPeer returns at once when nothing waits, so the tries are 10 ms
@@ -836,8 +835,7 @@ namespace CCR
                     {
                         GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());
                         ASCIIEncoding desMess = new ASCIIEncoding();
-                        ccfString = desMess.GetString(ccf);
-                        ccfKey = ccfString.ToCharArray()[0];
+                        ccfKey = desMess.GetString(ccf)[0];
                     }
                     catch
                     {
@@ -890,18 +888,17 @@ namespace CCR
             // Only 16 bytes are read back here, while initDCC uses a 16384-byte buffer.
             byte[] ccm = new byte[16];
             uint ccmL = 0;
-            int num = 0;
 
 
             try
             {
-                num = GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());
+                GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());
                 ASCIIEncoding desMess = new ASCIIEncoding();
                 String stri = desMess.GetString(ccf);
                 Encoding hexco = Encoding.GetEncoding(28591);
                 Char[] hex = hexco.GetChars(ccm);
                 MessageBox.Show(len.ToString());
-                MessageBox.Show(stri.ToString());
+                MessageBox.Show(stri);
                 int hexa = hex[1];
                 MessageBox.Show(hexa.ToString());
             }
@@ -959,8 +956,6 @@ namespace CCR
                 try
                 {
                     num = GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());//aius
-                    ASCIIEncoding desMess = new ASCIIEncoding();
-                    String stri = desMess.GetString(ccf);
 
                     // Latin-1 keeps every byte value, where ASCII turns those above 127 into 63.
                     Encoding hexco = Encoding.GetEncoding(28591);
@@ -971,7 +966,7 @@ namespace CCR
                         // pick the text box; bytes 2 to 5 are shown as four decimal numbers, e.g.
                         // "0 1 0 0".
                         int from = hex[1];
-                        if (from.ToString() == aiuAddresses[i].ToString())//read the message of sensors from that aiu
+                        if (from == aiuAddresses[i])//read the message of sensors from that aiu
                         {
                             if (i == 0)//aiu 1
                             {
