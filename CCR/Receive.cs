@@ -22,7 +22,7 @@ namespace CCR
         /// One pipe to the local TOSUI server carries every DCC and peer message; its raw handle is
         /// passed to the native calls.
         /// </summary>
-        private NamedPipeClientStream peterpiper = new NamedPipeClientStream(".", "TOSUI", PipeDirection.InOut);
+        private NamedPipeClientStream pipe = new NamedPipeClientStream(".", "TOSUI", PipeDirection.InOut);
         private string[] procs = new string[5];
         private ProcessStartInfo test = new ProcessStartInfo();
         private ProcessStartInfo DCCMan = new ProcessStartInfo();
@@ -72,7 +72,7 @@ namespace CCR
         private System.Windows.Forms.Button addTurnoutButton;
         private System.Windows.Forms.Button turnoutRightButton;
         private System.Windows.Forms.Button turnoutLeftButton;
-        private string select;
+        private string port;
         private System.ComponentModel.IContainer components = null;
 
         private Process exe1;
@@ -81,8 +81,8 @@ namespace CCR
         public Receive(string from)
         {
             InitializeComponent();
-            select = from;
-            comPortID.Text = "Using: "+select;
+            port = from;
+            comPortID.Text = "Using: "+port;
             trainIdBox.Text = "3";
 
             turnoutListBox.Items.Add("1");
@@ -546,7 +546,7 @@ namespace CCR
             this.resetButton.TabIndex = 19;
             this.resetButton.Text = "Reset";
             this.resetButton.UseVisualStyleBackColor = true;
-            this.resetButton.Click += new System.EventHandler(this.button1_Click);
+            this.resetButton.Click += new System.EventHandler(this.resetButton_Click);
             // 
             // label3
             // 
@@ -665,7 +665,7 @@ namespace CCR
             {
                 // Connect with no timeout blocks until the TOSUI pipe server is up; a failure is
                 // reported and ends the start-up, since every later call needs the connection.
-                peterpiper.Connect();
+                pipe.Connect();
                 return true;
             }
             catch (Exception ex)
@@ -683,7 +683,7 @@ namespace CCR
                 ushort v = Convert.ToUInt16(speedBox.Text);
                 // Check box true becomes direction byte 1 and false 0.
                 byte d = Convert.ToByte(directionButton.Checked);
-                TOS_SetTrainSpeedDCC(t, v, d, peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTrainSpeedDCC(t, v, d, pipe.SafePipeHandle.DangerousGetHandle());
             }
             catch (Exception ex)
             {
@@ -704,7 +704,7 @@ namespace CCR
                 ushort v = 0;
                 byte d = Convert.ToByte(directionButton.Checked);
 
-                TOS_SetTrainSpeedDCC(t, v, d, peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTrainSpeedDCC(t, v, d, pipe.SafePipeHandle.DangerousGetHandle());
             }
             catch (Exception ex)
             {
@@ -739,7 +739,7 @@ namespace CCR
 
                 ushort v = Convert.ToUInt16(value);
 
-                TOS_SetTrainSpeedDCC(t, v, d, peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTrainSpeedDCC(t, v, d, pipe.SafePipeHandle.DangerousGetHandle());
 
             }
             catch (Exception ex)
@@ -763,7 +763,7 @@ namespace CCR
             try
             {
                 dir = Convert.ToByte(turnOutDirButton.Checked);
-                TOS_SetTurnout(Convert.ToUInt32(turnOutAddBox.Text), dir,  peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTurnout(Convert.ToUInt32(turnOutAddBox.Text), dir,  pipe.SafePipeHandle.DangerousGetHandle());
             }
             catch (Exception ex)
             {
@@ -776,13 +776,13 @@ namespace CCR
             // SelectedIndex is -1 when nothing is selected, as after the selected entry has been
             // removed; then nothing is sent.
             if (turnoutListBox.SelectedIndex >= 0)
-                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 0, peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 0, pipe.SafePipeHandle.DangerousGetHandle());
         }
 
         private void turnoutRightButton_Click(object sender, EventArgs e)
         {
             if (turnoutListBox.SelectedIndex >= 0)
-                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 1, peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[turnoutListBox.SelectedIndex].ToString()), 1, pipe.SafePipeHandle.DangerousGetHandle());
         }
 
         private void addTurnoutButton_Click(object sender, EventArgs e)
@@ -799,12 +799,12 @@ namespace CCR
                 turnoutListBox.Items.RemoveAt(turnoutListBox.SelectedIndex);
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void resetButton_Click(object sender, EventArgs e)
         {
             for (int i = 0; i < turnoutListBox.Items.Count; i++)
             {
                 // Every listed address is set to value 0, the same value the Left button sends.
-                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[i].ToString()), 0, peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_SetTurnout(Convert.ToUInt32(turnoutListBox.Items[i].ToString()), 0, pipe.SafePipeHandle.DangerousGetHandle());
                 // Commands are spaced 200 ms apart, and DoEvents keeps the window responsive
                 // during the wait; with six default entries the reset takes about 1.2 s.
                 Thread.Sleep(200);
@@ -814,9 +814,8 @@ namespace CCR
         }
         private void initDCC()
         {
-            string port = select;
             // When TOS_InitDCC returns true, the reply must be read from the peer.
-            if (TOS_InitDCC(port,  peterpiper.SafePipeHandle.DangerousGetHandle()))
+            if (TOS_InitDCC(port,  pipe.SafePipeHandle.DangerousGetHandle()))
             {
                 byte[] ccf = new byte[255];
                 uint len = 0;
@@ -833,7 +832,7 @@ namespace CCR
                 {
                     try
                     {
-                        GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());
+                        GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  pipe.SafePipeHandle.DangerousGetHandle());
                         ASCIIEncoding desMess = new ASCIIEncoding();
                         ccfKey = desMess.GetString(ccf)[0];
                     }
@@ -854,7 +853,7 @@ namespace CCR
                 }
                 else if (len == 0x1311)//port success in DCC
                 {
-                    MessageBox.Show(port + " was properly initialized: " +  peterpiper.SafePipeHandle.DangerousGetHandle().ToString());
+                    MessageBox.Show(port + " was properly initialized: " +  pipe.SafePipeHandle.DangerousGetHandle().ToString());
                 }
             }
             else MessageBox.Show(port + " could not be initialized (TOS_InitDCC failed)");
@@ -892,7 +891,7 @@ namespace CCR
 
             try
             {
-                GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());
+                GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  pipe.SafePipeHandle.DangerousGetHandle());
                 ASCIIEncoding desMess = new ASCIIEncoding();
                 String stri = desMess.GetString(ccf);
                 Encoding hexco = Encoding.GetEncoding(28591);
@@ -934,11 +933,11 @@ namespace CCR
             // is sized to match.
             for (int i = 0; i < aiuAddresses.Length; i++)
             {
-                TOS_ReadAIU((uint)aiuAddresses[i], 1,  peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_ReadAIU((uint)aiuAddresses[i], 1,  pipe.SafePipeHandle.DangerousGetHandle());
             }
             for (int i = 0; i < aiuAddresses.Length; i++)
             {
-                TOS_ReadAIU((uint)aiuAddresses[i], 1,  peterpiper.SafePipeHandle.DangerousGetHandle());
+                TOS_ReadAIU((uint)aiuAddresses[i], 1,  pipe.SafePipeHandle.DangerousGetHandle());
             }
 
             // Polls at least 8 times, and keeps going while GetMessageFromPeer returns a positive
@@ -955,7 +954,7 @@ namespace CCR
 
                 try
                 {
-                    num = GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  peterpiper.SafePipeHandle.DangerousGetHandle());//aius
+                    num = GetMessageFromPeer(ref ccf[0], ref len, ref ccm[0], ref ccmL,  pipe.SafePipeHandle.DangerousGetHandle());//aius
 
                     // Latin-1 keeps every byte value, where ASCII turns those above 127 into 63.
                     Encoding hexco = Encoding.GetEncoding(28591);
@@ -1034,7 +1033,7 @@ namespace CCR
             // Stops the current train before a Joy window takes over the same address and pipe
             // handle.
             stopButton_Click(sender, e);
-            Joy newThr = new Joy(Convert.ToUInt16(trainIdBox.Text),  peterpiper.SafePipeHandle.DangerousGetHandle(), turnoutListBox);
+            Joy newThr = new Joy(Convert.ToUInt16(trainIdBox.Text),  pipe.SafePipeHandle.DangerousGetHandle(), turnoutListBox);
             newThr.Show();
         }
     }
