@@ -122,7 +122,7 @@ namespace CCR {
         }
 
         private void pollTimer_Tick(object sender, EventArgs e) {
-            int speedMultiplayer = 7;
+            int speedMultiplier = 7;
             label2.Text = "Normal Speed";
             label2.ForeColor = System.Drawing.Color.Black; 
 
@@ -169,7 +169,7 @@ namespace CCR {
             if ((state.GetButtons()[7] > 0) || (state.GetButtons()[6] > 0)) {
                 label2.Text = "Fast Speed";
                 label2.ForeColor = System.Drawing.Color.Red;
-                speedMultiplayer = 14;
+                speedMultiplier = 14;
             }
 
             double trainSpeed = (double)yzStrengthBar.Value / (-32767);
@@ -177,10 +177,10 @@ namespace CCR {
             if (oldSpeed != trainSpeed) {
                 oldSpeed = trainSpeed;
                 if (trainSpeed < 1) {
-                    TOS_SetTrainSpeedDCC(trainaddr, (uint)((((double)1 - trainSpeed) * speedMultiplayer)), 1, pipeHandle);
+                    TOS_SetTrainSpeedDCC(trainaddr, (uint)((((double)1 - trainSpeed) * speedMultiplier)), 1, pipeHandle);
                 }
                 else {
-                    TOS_SetTrainSpeedDCC(trainaddr, (uint)(((trainSpeed - 1) * speedMultiplayer)), 0, pipeHandle);
+                    TOS_SetTrainSpeedDCC(trainaddr, (uint)(((trainSpeed - 1) * speedMultiplier)), 0, pipeHandle);
                 }
             }
 
