@@ -72,7 +72,7 @@ namespace CCR {
                         joystick.SetCooperativeLevel(this.Handle, Microsoft.DirectX.DirectInput.CooperativeLevelFlags.NonExclusive | Microsoft.DirectX.DirectInput.CooperativeLevelFlags.Background);
 
                         joyNames[count] = joystick.DeviceInformation.InstanceName;
-                        deviceListBox.Items.Add(joyNames[count].ToString());
+                        deviceListBox.Items.Add(joyNames[count]);
                         count++;
                     }
 
@@ -91,8 +91,6 @@ namespace CCR {
                     Microsoft.DirectX.DirectInput.DeviceClass.GameControl,
                     Microsoft.DirectX.DirectInput.EnumDevicesFlags.AttachedOnly);
                 if (devices.Count > 0) {
-                    string[] joyNames = new string[devices.Count];
-
                     foreach (Microsoft.DirectX.DirectInput.DeviceInstance device in devices) {
                         if (Convert.ToString(deviceListBox.SelectedItem) == device.InstanceName) {
                             if (joystick != null) joystick.Dispose();
@@ -177,10 +175,10 @@ namespace CCR {
             if (oldSpeed != trainSpeed) {
                 oldSpeed = trainSpeed;
                 if (trainSpeed < 1) {
-                    TOS_SetTrainSpeedDCC(trainaddr, (uint)((((double)1 - trainSpeed) * speedMultiplier)), 1, pipeHandle);
+                    TOS_SetTrainSpeedDCC(trainaddr, (uint)((1 - trainSpeed) * speedMultiplier), 1, pipeHandle);
                 }
                 else {
-                    TOS_SetTrainSpeedDCC(trainaddr, (uint)(((trainSpeed - 1) * speedMultiplier)), 0, pipeHandle);
+                    TOS_SetTrainSpeedDCC(trainaddr, (uint)((trainSpeed - 1) * speedMultiplier), 0, pipeHandle);
                 }
             }
 

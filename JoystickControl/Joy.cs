@@ -249,7 +249,7 @@ namespace JoystickControl
                                     // Names are added in enumeration order, so list positions
                                     // follow the device list.
                                     joystickNames[j] = joystick.DeviceInformation.InstanceName;
-                                    deviceListBox.Items.Add(joystickNames[j].ToString());
+                                    deviceListBox.Items.Add(joystickNames[j]);
                                     j++;
                               }
                               // Preselects the first pad so the select button works without a
@@ -272,8 +272,6 @@ namespace JoystickControl
                         DeviceList gameControllerList = Manager.GetDevices(DeviceClass.GameControl,EnumDevicesFlags.AttachedOnly);
                         if(gameControllerList.Count > 0)
                         {
-                              
-                              string[] joystickNames=new string[gameControllerList.Count];
                               foreach(Microsoft.DirectX.DirectInput.DeviceInstance deviceInstance in gameControllerList)
                               {
                                     // Matches by display name, so with duplicate names the last
